@@ -12,12 +12,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
-using JigLibX.Math;
 using JigLibX.Geometry;
 using JigLibX.Physics;
-using JigLibX.Vehicles;
 using JigLibX.Collision;
-using JigLibX.Utils;
 using System.Xml.Serialization;
 
 namespace Goal
@@ -1188,7 +1185,7 @@ namespace Goal
                         pushStart = DateTime.Now;
                     }
                     pushStart = DateTime.Now;
-                    firstReplay = true;
+                    firstReplay = state.Name != StateName.REPLAY;
                     break;
                 case StateName.PAUSE:
                     scenarioManager.DrawArrows(0, false);
@@ -1929,7 +1926,7 @@ namespace Goal
         private void LoadMessages()
         {
             // Load messages from xml file
-            string path = StorageContainer.TitleLocation + "\\Content\\messages.xml";
+            string path = Path.Combine(StorageContainer.TitleLocation, "Content", "messages.xml");
             // Nothing is loaded when the file is absent.
             if (!File.Exists(path))
             {

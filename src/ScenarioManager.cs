@@ -185,13 +185,13 @@ namespace Goal
 			models[(int)ModelType.TEXT_EXIT_2].boneTransforms = new Matrix[models[(int)ModelType.TEXT_EXIT_2].model.Bones.Count];
 			models[(int)ModelType.TEXT_EXIT_2].model.CopyAbsoluteBoneTransformsTo(models[(int)ModelType.TEXT_EXIT_2].boneTransforms);
 
-			game.LoadModel("text_buygame", out models[(int)ModelType.TEXT_TRIAL_2].model);
-			models[(int)ModelType.TEXT_TRIAL_2].boneTransforms = new Matrix[models[(int)ModelType.TEXT_TRIAL_2].model.Bones.Count];
-			models[(int)ModelType.TEXT_TRIAL_2].model.CopyAbsoluteBoneTransformsTo(models[(int)ModelType.TEXT_TRIAL_2].boneTransforms);
+			game.LoadModel("text_buygame", out models[(int)ModelType.TEXT_BUYGAME].model);
+			models[(int)ModelType.TEXT_BUYGAME].boneTransforms = new Matrix[models[(int)ModelType.TEXT_BUYGAME].model.Bones.Count];
+			models[(int)ModelType.TEXT_BUYGAME].model.CopyAbsoluteBoneTransformsTo(models[(int)ModelType.TEXT_BUYGAME].boneTransforms);
 
-			game.LoadModel("text_trialmode", out models[(int)ModelType.TEXT_PRESS_A].model);
-			models[(int)ModelType.TEXT_PRESS_A].boneTransforms = new Matrix[models[(int)ModelType.TEXT_PRESS_A].model.Bones.Count];
-			models[(int)ModelType.TEXT_PRESS_A].model.CopyAbsoluteBoneTransformsTo(models[(int)ModelType.TEXT_PRESS_A].boneTransforms);
+			game.LoadModel("text_trialmode", out models[(int)ModelType.TEXT_TRIALMODE].model);
+			models[(int)ModelType.TEXT_TRIALMODE].boneTransforms = new Matrix[models[(int)ModelType.TEXT_TRIALMODE].model.Bones.Count];
+			models[(int)ModelType.TEXT_TRIALMODE].model.CopyAbsoluteBoneTransformsTo(models[(int)ModelType.TEXT_TRIALMODE].boneTransforms);
 
 			game.LoadModel("text_sure", out models[(int)ModelType.TEXT_SURE].model);
 			models[(int)ModelType.TEXT_SURE].boneTransforms = new Matrix[models[(int)ModelType.TEXT_SURE].model.Bones.Count];

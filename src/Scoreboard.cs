@@ -2,12 +2,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using JigLibX.Math;
 using JigLibX.Geometry;
 using JigLibX.Collision;
 using JigLibX.Physics;
-using JigLibX.Utils;
-using JigLibX.Vehicles;
 
 namespace Goal {
     /// <summary>

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 namespace Goal
@@ -12,6 +11,7 @@ namespace Goal
     /// </summary>
     public enum StateName
     {
+        LOADING_1, // fading splash
         LOADING_2, // loading graphics 2nd part
         PRESS_START, // press start to play
         SELECT_MODE, // select 1 or 2 players and help
