@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
+using JigLibX.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -40,19 +41,26 @@ namespace Goal.Tests
         public static ScenarioManager Scenario(Game game) { return Get<ScenarioManager>(game, "scenarioManager"); }
         public static ObjectStruct[] Objects(Game game) { return Get<ObjectStruct[]>(Scenario(game), "objects"); }
 
-        /// <summary>Holds the input on the pad for the given frames, then releases it for one.</summary>
-        public static void Hold(Game game, PlayerIndex pad, GamePadState input, int frames = 1)
+        /// <summary>Holds the input on the pad for the given frames, then releases it for one;
+        /// answers what these frames drew and played.</summary>
+        public static List<string> Hold(Game game, PlayerIndex pad, GamePadState input, int frames = 1)
         {
+            List<string> seen = new List<string>();
             GamePad.SetState(pad, input);
             for (int i = 0; i < frames; i++)
+            {
                 game.RunOneFrame();
+                seen.AddRange(Frame);
+            }
             GamePad.SetState(pad, new GamePadState());
             game.RunOneFrame();
+            seen.AddRange(Frame);
+            return seen;
         }
 
-        public static void Press(Game game, params Buttons[] buttons) { Hold(game, PlayerIndex.One, Pad(buttons)); }
-        public static void Press2(Game game, params Buttons[] buttons) { Hold(game, PlayerIndex.Two, Pad(buttons)); }
-        public static void Stick(Game game, float x, float y = 0) { Hold(game, PlayerIndex.One, new GamePadState(new Vector2(x, y), Vector2.Zero, 0, 0)); }
+        public static List<string> Press(Game game, params Buttons[] buttons) { return Hold(game, PlayerIndex.One, Pad(buttons)); }
+        public static List<string> Press2(Game game, params Buttons[] buttons) { return Hold(game, PlayerIndex.Two, Pad(buttons)); }
+        public static List<string> Stick(Game game, float x, float y = 0, int frames = 1) { return Hold(game, PlayerIndex.One, new GamePadState(new Vector2(x, y), Vector2.Zero, 0, 0), frames); }
 
         public static GamePadState Pad(params Buttons[] buttons) { return new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons); }
 
@@ -83,23 +91,46 @@ namespace Goal.Tests
         }
 
         /// <summary>Frames until the state leaves the given one, or the time runs out.</summary>
-        public static void Until(Game game, Func<bool> done, double seconds)
+        public static List<string> Until(Game game, Func<bool> done, double seconds)
         {
+            List<string> seen = new List<string>();
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!done() && DateTime.Now < end)
             {
                 game.RunOneFrame();
+                seen.AddRange(Frame);
                 Thread.Sleep(5);
             }
             Assert.True(done());
+            return seen;
+        }
+
+        public static List<string> Until(Game game, StateName name, double seconds = 3)
+        {
+            return Until(game, () => State(game).Name == name, seconds);
         }
 
         /// <summary>A held A after the 1 s wait pushes; the push then runs until it is judged.</summary>
-        public static void Push(Game game)
+        public static List<string> Push(Game game)
         {
             Set(game, "pushStart", DateTime.Now.AddSeconds(-2));
-            Hold(game, PlayerIndex.One, Pad(Buttons.A));
-            Until(game, () => State(game).Name != StateName.PUSHING, 12);
+            List<string> seen = Hold(game, PlayerIndex.One, Pad(Buttons.A));
+            seen.AddRange(Until(game, () => State(game).Name != StateName.PUSHING, 14));
+            return seen;
+        }
+
+        /// <summary>From the CPU's turn: the ball shot into the -Z goal during the push, which
+        /// then plays its replay.</summary>
+        public static List<string> ScoreGoal(Game game)
+        {
+            Press(game, Buttons.A);
+            Until(game, StateName.WAIT_INPUT_TO_PUSH);
+            Body ball = Objects(game)[1].body;
+            ball.MoveTo(new Vector3(0, 1.5f, -17f), Matrix.Identity);
+            ball.Velocity = new Vector3(0, 0, -30f);
+            List<string> seen = Push(game);
+            seen.AddRange(Until(game, StateName.REPLAY));
+            return seen;
         }
     }
 }
