@@ -34,7 +34,7 @@ namespace Goal.Tests
         }
 
         [Fact]
-        public void ModeMenuMovesWithASwoshAndExitAsksFirst()
+        public async Task ModeMenuMovesWithASwoshAndExitAsksFirst()
         {
             using (Game game = Menu())
             {
@@ -56,7 +56,8 @@ namespace Goal.Tests
                 Stick(game, 1);
                 Press(game, Buttons.A);
                 GamePad.SetState(PlayerIndex.One, Pad(Buttons.A));
-                Assert.True(Task.Run(game.Run).Wait(5000), "YES ends the game loop");
+                Task run = Task.Run(game.Run);
+                Assert.True(await Task.WhenAny(run, Task.Delay(5000)) == run, "YES ends the game loop");
                 Assert.Equal(StateName.EXIT, State(game).Name);
             }
         }

@@ -122,19 +122,22 @@ namespace Goal.Tests
             Assert.True(slid[1] > 2 * slid[0], "grass " + slid[0] + ", ice " + slid[1]);
         }
 
-        [Fact]
-        public void APlayersTouchArmsTheBallsDownwardImpulseOnce()
+        [Theory]
+        [InlineData(0, 100000f)]
+        [InlineData(3, 200000f)]
+        public void APlayersTouchArmsTheBallsDownwardImpulseOnce(int longTouch, float impulse)
         {
             using (Game game = Start())
             {
                 ScenarioManager sm = Scenario(game);
+                Set(sm, "longTouch", longTouch);
                 Body player = Objects(game)[4].body;
                 player.MoveTo(new Vector3(0, 1.5f, 3f), Matrix.Identity);
                 player.Velocity = new Vector3(0, 0, -10f);
                 Run(game, sm, 0.5f);
 
                 float armed = Get<float>(sm, "ballCollision");
-                Assert.InRange(armed, 100000f - 40, 100000f - 1);
+                Assert.InRange(armed, impulse - 40, impulse - 1);
                 Assert.True(sm.BallCollisionPlayer[2]);
 
                 player.MoveTo(sm.BallPosition + new Vector3(0, 0, 3f), Matrix.Identity);
