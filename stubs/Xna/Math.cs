@@ -50,7 +50,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(float s, Vector3 v) { return From(v.N * s); }
         public static Vector3 operator /(Vector3 v, float s) { return From(v.N / s); }
 
-        public override string ToString() { return "{X:" + X + " Y:" + Y + " Z:" + Z + "}"; }
     }
 
     public struct Vector4
@@ -79,7 +78,6 @@ namespace Microsoft.Xna.Framework
 
         public static Quaternion CreateFromYawPitchRoll(float yaw, float pitch, float roll) { return From(Num.Quaternion.CreateFromYawPitchRoll(yaw, pitch, roll)); }
         public static Quaternion CreateFromAxisAngle(Vector3 axis, float angle) { return From(Num.Quaternion.CreateFromAxisAngle(axis.N, angle)); }
-        public static Quaternion CreateFromRotationMatrix(Matrix m) { return From(Num.Quaternion.CreateFromRotationMatrix(m.N)); }
 
         /// <summary>The rotation a followed by the rotation b.</summary>
         public static void Concatenate(ref Quaternion a, ref Quaternion b, out Quaternion result) { result = From(Num.Quaternion.Concatenate(a.N, b.N)); }
