@@ -378,8 +378,10 @@ namespace Goal.Tests
                 Assert.NotNull(shadowMap.ShadowMapTexture);
                 Assert.Single(Frame, "ball");
 
+                Thread.Sleep(20);
+                game.RunOneFrame();
                 Camera camera = game.Camera;
-                Assert.InRange(camera.target.Y, 0.001f, 1.499f);
+                Assert.InRange(camera.target.Y, 0.01f, 1.49f);
 
                 camera.viewDir = new Vector3(0, -0.8f, 0.6f);
                 Set(game, "camera", camera);
