@@ -212,7 +212,7 @@ namespace Goal.Tests
                 Press2(game, Buttons.A);
                 Assert.Equal(StateName.WAIT_INPUT_TO_PUSH, State(game).Name);
                 Push(game);
-                Until(game, () => State(game).Name != StateName.PUSH_EFFECT, 1);
+                Until(game, () => State(game).Name != StateName.PUSH_EFFECT);
                 Assert.Equal(StateName.PLAYER_2_MOVES, State(game).Name);
             }
         }
@@ -224,7 +224,7 @@ namespace Goal.Tests
             {
                 Press(game, Buttons.A);
                 Until(game, StateName.WAIT_INPUT_TO_PUSH);
-                Until(game, () => Frame.Contains("pressAtopush"), 1);
+                Until(game, () => Frame.Contains("pressAtopush"));
                 ScenarioManager sm = Scenario(game);
                 Vector3[] before = Enumerable.Range(0, 6).Select(sm.PlayerPosition).ToArray();
                 DateTime start = DateTime.Now;
@@ -249,7 +249,7 @@ namespace Goal.Tests
                 Assert.Contains("REPLAY", Frame);
 
                 Press(game, Buttons.A);
-                Until(game, StateName.PLAYER_1_MOVES, 1);
+                Until(game, StateName.PLAYER_1_MOVES);
                 Scoreboard score = Get<Scoreboard>(game, "scoreboard");
                 Assert.Equal(1, score.Get(0));
                 Assert.Equal(0, score.Get(1));
@@ -266,12 +266,12 @@ namespace Goal.Tests
                 Get<Scoreboard>(game, "scoreboard").Score(0);
                 ScoreGoal(game);
                 var seen = Press(game, Buttons.A);
-                seen.AddRange(Until(game, () => Frame.Contains("PLAYER 1\n    WINS"), 2));
+                seen.AddRange(Until(game, () => Frame.Contains("PLAYER 1\n    WINS")));
                 Assert.Equal(StateName.PLAYER_1_WINS, State(game).Name);
                 Assert.Contains("Sound/pitido_final", seen);
                 Assert.Contains("cup", Frame);
                 Body cup = Objects(game)[57].body;
-                Until(game, () => cup.Position.Y < 59f, 5);
+                Until(game, () => cup.Position.Y < 59f);
 
                 Press(game, Buttons.A);
                 Assert.Equal(StateName.PLAYER_1_WINS, State(game).Name);

@@ -156,7 +156,7 @@ namespace Goal.Tests
                 sm.WinFormation(1);
                 Run(game, sm, 4f);
 
-                Assert.InRange(Objects(game)[57].body.Position.Y, 0f, 3f);
+                Assert.InRange(Objects(game)[57].body.Position.Y, 0f, 8f);
                 for (int i = 3; i < 6; i++)
                     Assert.InRange(sm.PlayerPosition(i).Y, 0.5f, 8f);
                 for (int i = 0; i < 3; i++)

@@ -90,8 +90,10 @@ namespace Goal.Tests
             return game;
         }
 
-        /// <summary>Frames until the state leaves the given one, or the time runs out.</summary>
-        public static List<string> Until(Game game, Func<bool> done, double seconds)
+        /// <summary>Frames until the condition holds, or the time runs out. Unless a rule of the game
+        /// sets it, the bound only catches a hang: the CPU's search and frames under load take what
+        /// the machine's speed makes them.</summary>
+        public static List<string> Until(Game game, Func<bool> done, double seconds = 60)
         {
             List<string> seen = new List<string>();
             DateTime end = DateTime.Now.AddSeconds(seconds);
@@ -105,9 +107,9 @@ namespace Goal.Tests
             return seen;
         }
 
-        public static List<string> Until(Game game, StateName name, double seconds = 3)
+        public static List<string> Until(Game game, StateName name)
         {
-            return Until(game, () => State(game).Name == name, seconds);
+            return Until(game, () => State(game).Name == name);
         }
 
         /// <summary>A held A after the 1 s wait pushes; the push then runs until it is judged.</summary>
