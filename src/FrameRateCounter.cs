@@ -83,18 +83,15 @@ namespace Goal
 
         public void StartTimer(int id)
         {
-            // The time of day wraps at midnight, so a timer that spans it gives a negative
-            // reading.
-            timer[id] = DateTime.Now.TimeOfDay;
+            timer[id] = TimeSpan.FromTicks(DateTime.Now.Ticks);
         }
 
         public void EndTimer(int id)
         {
-            // Only the millisecond part of the interval is kept, so 1.25 s is stored as 250.
-            timer[id] = DateTime.Now.TimeOfDay - timer[id];
+            timer[id] = TimeSpan.FromTicks(DateTime.Now.Ticks) - timer[id];
 
-            if (timer[id].Milliseconds > maxTimer[id])
-                maxTimer[id] = timer[id].Milliseconds;
+            if (timer[id].TotalMilliseconds > maxTimer[id])
+                maxTimer[id] = (float)timer[id].TotalMilliseconds;
         }
 
         public void TimerReset()
@@ -139,7 +136,7 @@ namespace Goal
 
             // Draw runs once per drawn frame, which is why frames are counted here and not in
             // Update.
-            if (frameRate < minFrameRate)
+            if (frameRate > 0 && frameRate < minFrameRate)
                 minFrameRate = frameRate;            
         }
     }

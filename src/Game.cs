@@ -295,6 +295,9 @@ namespace Goal
             CameraPitch(0.0f);
             CameraRotateY(0.0f);
 
+            // The physics thread steps the bodies under lockPhysics; the states read and move
+            // them under it too.
+            lock (lockPhysics)
             switch (state.Name)
             {
                 case StateName.LOADING_2:
@@ -1442,7 +1445,8 @@ namespace Goal
             UpdateLight();
             UpdateShadowMap();
 
-            scenarioManager.UpdateWorld(dt);
+            lock (lockPhysics)
+                scenarioManager.UpdateWorld(dt);
 
             // Pad states are stored last, so next frame's "previous" state is this frame's input.
             // Every press check above compares against it, and moving this call earlier would
@@ -1465,9 +1469,9 @@ namespace Goal
             TimeSpan newTime;
             while (!shuttingDown)
             {
-                newTime = DateTime.Now.TimeOfDay;
+                newTime = TimeSpan.FromTicks(DateTime.Now.Ticks);
                 // Step length comes from wall-clock time, not from XNA's GameTime. On the first
-                // pass lastPhysicsTime is zero, so the gap equals the whole time of day and the
+                // pass lastPhysicsTime is zero, so the gap equals the whole clock reading and the
                 // 0.1 clamp below is what keeps that first step bounded.
                 dt = (newTime - lastPhysicsTime).Ticks / 10000000f;
                 if (dt > 0.1f)

@@ -999,8 +999,9 @@ namespace Goal
 			// Flechas
 			for (int i = 0; i < arrowState.Length; i++)
 			{
-				arrowState[i].position = objects[i + 1].position;
-				arrowState[i].orientation = objects[i + 1].orientation;
+				arrowState[i].position = objects[i + 8].position;
+				arrowState[i].orientation = objects[i + 8].orientation;
+				arrowState[i].strength = objects[i + 8].strength;
 			}
 		}
 
@@ -1068,9 +1069,9 @@ namespace Goal
 			}
 			for (int i = 0; i < arrowState.Length; i++)
 			{
-				objects[i + 1].position = arrowState[i].position;
-				objects[i + 1].orientation = arrowState[i].orientation;
-				objects[i + 1].strength = arrowState[i].strength;
+				objects[i + 8].position = arrowState[i].position;
+				objects[i + 8].orientation = arrowState[i].orientation;
+				objects[i + 8].strength = arrowState[i].strength;
 			}
 			// Clearing the countdown lets the first touch after a restore arm the impulse again.
 			ballCollision = 0.0f;
@@ -2172,7 +2173,7 @@ namespace Goal
 				}
 				else if (objects[i].modelType == ModelType.PIN)
 				{
-					if (drawArrows[0] || drawArrows[1]) // No si se dibujan las dos flechas
+					if (drawArrows[0] && drawArrows[1]) // No si se dibujan las dos flechas
 						continue;
 				}
 				else if (objects[i].modelType == ModelType.CUP)

@@ -183,8 +183,10 @@ namespace Goal.Tests
             {
                 ScenarioManager sm = Scenario(game);
                 Vector3[] before = Enumerable.Range(0, 6).Select(sm.PlayerPosition).Append(sm.BallPosition).ToArray();
+                float[] strengths = Enumerable.Range(8, 6).Select(i => Objects(game)[i].strength).ToArray();
                 Press(game, Buttons.A);
                 Assert.Equal(StateName.IA_THINKING, State(game).Name);
+                Assert.Equal(strengths, Enumerable.Range(8, 6).Select(i => Objects(game)[i].strength));
                 string[] tips = Get<MessageFile>(game, "messages").message;
                 Assert.Contains(Frame, tips.Contains);
                 Assert.Contains(Frame, n => n.StartsWith("CPU IS THINKING"));
@@ -355,11 +357,16 @@ namespace Goal.Tests
                     frames++;
                 }
                 Assert.Equal(frames - 1, Get<int>(counter, "frameRate"));
+                Assert.Equal(Math.Min(60, frames - 1), Get<int>(counter, "minFrameRate"));
 
                 counter.StartTimer(3);
                 Thread.Sleep(30);
                 counter.EndTimer(3);
                 Assert.InRange(Get<float[]>(counter, "maxTimer")[3], 30f, 999f);
+                counter.StartTimer(4);
+                Thread.Sleep(1050);
+                counter.EndTimer(4);
+                Assert.True(Get<float[]>(counter, "maxTimer")[4] >= 1050f);
                 Press(game, Buttons.RightStick);
                 Assert.Equal(0f, Get<float[]>(counter, "maxTimer")[3]);
             }
