@@ -74,7 +74,7 @@ namespace Goal
 			this.score = score;
 
 			// Models
-			models = new ModelStruct[47];
+			models = new ModelStruct[(int)ModelType.LAST];
 			game.LoadModel("field", out models[(int)ModelType.FIELD].model);
 			models[(int)ModelType.FIELD].boneTransforms = new Matrix[models[(int)ModelType.FIELD].model.Bones.Count];
 			models[(int)ModelType.FIELD].model.CopyAbsoluteBoneTransformsTo(models[(int)ModelType.FIELD].boneTransforms);
@@ -839,16 +839,16 @@ namespace Goal
 		{
 			PrimitiveProperties primitiveProperties = new PrimitiveProperties(PrimitiveProperties.MassDistributionEnum.Solid, PrimitiveProperties.MassTypeEnum.Mass, mass);
 
-			float junk;
+			float skinMass;
 			Vector3 com;
 			Matrix it, itCom;
 
-			skin.GetMassProperties(primitiveProperties, out junk, out com, out it, out itCom);
+			skin.GetMassProperties(primitiveProperties, out skinMass, out com, out it, out itCom);
 
 			body.BodyInertia = itCom;
 			// The body takes the mass and inertia computed from its skin as a solid. The returned
 			// centre of mass is left for the caller to use.
-			body.Mass = junk;
+			body.Mass = skinMass;
 
 			return com;
 		}
@@ -1320,7 +1320,7 @@ namespace Goal
 				// For a negative Z, asin alone cannot tell front from back, so the angle is
 				// mirrored. For example, dir (0,0,-1) gives asin(0)=0 and angle π, which points
 				// the player towards -Z.
-				angle = (float)Math.Asin(dir.X); angle = MathHelper.Pi - angle;
+				angle = MathHelper.Pi - (float)Math.Asin(dir.X);
 			}
 			else if (dir.Z > 0.0f)
 			{
@@ -1525,8 +1525,7 @@ namespace Goal
 
 		private void Rearrange(RearrangeDir dir, int player)
 		{
-			int attempts;
-			attempts = 20;
+			int attempts = 20;
 			// The loop makes at most 20 half-unit steps, so ball and taker move no more than 10
 			// along Z. If an overlap remains after that, it is left as is.
 			while (attempts > 0)
@@ -1552,8 +1551,7 @@ namespace Goal
 		{
 			float da, db;
 
-			Vector3 v1 = objects[a + 2].body.Position - objects[1].body.Position;
-			da = v1.Length();
+			da = (objects[a + 2].body.Position - objects[1].body.Position).Length();
 			db = (objects[b + 2].body.Position - objects[1].body.Position).Length();
 
 			if (da < db)
@@ -1679,8 +1677,7 @@ namespace Goal
 			objects[8 + arrow].strength = strength;
 			objects[8 + arrow].orientation = Matrix.CreateRotationX(-objects[8 + arrow].ax) * Matrix.CreateRotationY(objects[8 + arrow].ay);
 			// Jugador
-			Matrix orientation;
-			orientation = Matrix.CreateRotationY(objects[8 + arrow].ay);
+			Matrix orientation = Matrix.CreateRotationY(objects[8 + arrow].ay);
 			if (longTouch == 1 || longTouch == 3)
 			{
 				if (arrow == longToucher)
