@@ -184,15 +184,15 @@ namespace Goal
                     // One of the five target angles, shifted by up to about ±PI/12 (±500*PI/6000).
                     data[k, 1] = p1Angles[rand.Next(5)] + (float)((500 - rand.Next(1000)) * Math.PI / 6000.0f);
                     // Strength from 1.0 up to 1.999.
-                    data[k, 2] = rand.Next(1000) * 1.0f / 1000.0f + 1.0f;
+                    data[k, 2] = rand.Next(1000) / 1000.0f + 1.0f;
 
                     data[k, 3] = (float)(rand.Next(1000) * Math.PI / 8000);
                     data[k, 4] = p2Angles[rand.Next(5)] + (float)((500 - rand.Next(1000)) * Math.PI / 6000.0f);
-                    data[k, 5] = rand.Next(1000) * 1.0f / 1000.0f + 1.0f;
+                    data[k, 5] = rand.Next(1000) / 1000.0f + 1.0f;
 
                     data[k, 6] = (float)(rand.Next(1000) * Math.PI / 8000);
                     data[k, 7] = p3Angles[rand.Next(5)] + (float)((500 - rand.Next(1000)) * Math.PI / 6000.0f);
-                    data[k, 8] = rand.Next(1000) * 1.0f / 1000.0f + 1.0f;
+                    data[k, 8] = rand.Next(1000) / 1000.0f + 1.0f;
 
 
                     scenarioManager.ArrowSet(side * 3, data[k, 0], data[k, 1], data[k, 2]);
@@ -254,20 +254,20 @@ namespace Goal
 
                     // search for best score
                     float max = float.NegativeInfinity;
-                    int estimate = 0;
+                    int best = 0;
 
                     for (k = 0; k < MAX_ITER; k++)
                     {
                         if (data[k, 9] > max)
                         {
                             max = data[k, 9];
-                            estimate = k;
+                            best = k;
                         }
                     }
 
-                    scenarioManager.ArrowSet(side * 3, data[estimate, 0], data[estimate, 1], data[estimate, 2]);
-                    scenarioManager.ArrowSet(side * 3 + 1, data[estimate, 3], data[estimate, 4], data[estimate, 5]);
-                    scenarioManager.ArrowSet(side * 3 + 2, data[estimate, 6], data[estimate, 7], data[estimate, 8]);
+                    scenarioManager.ArrowSet(side * 3, data[best, 0], data[best, 1], data[best, 2]);
+                    scenarioManager.ArrowSet(side * 3 + 1, data[best, 3], data[best, 4], data[best, 5]);
+                    scenarioManager.ArrowSet(side * 3 + 2, data[best, 6], data[best, 7], data[best, 8]);
                 }
                 else
                     partial_iter = k;
