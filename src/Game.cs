@@ -1712,7 +1712,7 @@ namespace Goal
                     // pushStart is reset when the turn begins.
                     if ((DateTime.Now - pushStart).TotalSeconds < 2)
                     {
-                        spriteBatch.DrawString(spriteFont3, "PLAYER 1", new Vector2(533f, 200f), new Color(player1Color, (byte)160));
+                        spriteBatch.DrawString(spriteFont3, "PLAYER 1", new Vector2(533f, 200f), new Color(player1Color, 160));
                     }
                 }
                 else if (state.Name == StateName.PLAYER_2_MOVES)
@@ -1724,7 +1724,7 @@ namespace Goal
                     spriteBatch.Draw(pressY, new Vector2(410, 101), null, new Color(Color.White, 170), 0, Vector2.Zero, 1.0f, SpriteEffects.None, 0);
                     if ((DateTime.Now - pushStart).TotalSeconds < 2)
                     {
-                        spriteBatch.DrawString(spriteFont3, "PLAYER 2", new Vector2(533f, 200f), new Color(player2Color, (byte)160));
+                        spriteBatch.DrawString(spriteFont3, "PLAYER 2", new Vector2(533f, 200f), new Color(player2Color, 160));
                     }
                 }
                 spriteBatch.End();
